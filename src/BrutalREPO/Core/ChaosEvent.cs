@@ -4,6 +4,7 @@ using System.Linq;
 using BrutalREPO.Networking;
 using BepInEx.Logging;
 using HarmonyLib;
+using Photon.Pun;
 using UnityEngine;
 
 namespace BrutalREPO.Core
