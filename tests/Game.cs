@@ -54,6 +54,7 @@ namespace BrutalREPO.Tests
             player.playerHealth.health = player.playerHealth.maxHealth;
             player.playerHealth.invincibleTimer = 0f;
             PhysGrabber.instance.grabbed = false;
+            StatsManager.instance.itemsPurchased.Clear();
             Engine.Release(KeyCode.K);
             Engine.SetAxis("Mouse X", 0f);
             TakeOutput();
@@ -77,10 +78,11 @@ namespace BrutalREPO.Tests
         }
 
         /// <summary>The next level: the game's own level change, its generation, and the first frame of what it spawned.</summary>
-        public static void EnterLevel(string forcedId = null)
+        public static void EnterLevel(string forcedId = null, Action beforeGeneration = null)
         {
             if (forcedId != null) Force(forcedId);
             RunManager.instance.ChangeLevel(false, false);
+            beforeGeneration?.Invoke();
             Engine.Step();
             Engine.Step();
         }

@@ -13,10 +13,13 @@ public class LevelGenerator : MonoBehaviour
 
     private void Awake() => Instance = this;
 
-    /// <summary>Generates the level like the game: enemies, valuables, lights, charging station, extraction point, haul goal.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void Start()
+    private void Start() => StartCoroutine(Generate());
+
+    /// <summary>Generates the level over frames like the game: enemies, valuables, lights, charging station, extraction point, haul goal.</summary>
+    private IEnumerator Generate()
     {
+        yield return null;
         if (SemiFunc.RunIsLevel())
         {
             var enemyDirector = EnemyDirector.instance;
@@ -72,6 +75,7 @@ public class EnemyDirector : MonoBehaviour
     public List<EnemySetup> enemiesDifficulty1 = Setups("Enemy - Gnome", "Enemy Group - 10 Gnomes", "Enemy - Shadow", "Enemy - Tick", "Enemy - Animal", "Enemy - Hidden");
     public List<EnemySetup> enemiesDifficulty2 = Setups("Enemy - Elsa", "Enemy - Bowtie", "Enemy - Birthday Boy", "Enemy - Tricycle", "Enemy Group - 6 Bangs", "Enemy - Head Grabber");
     public List<EnemySetup> enemiesDifficulty3 = Setups("Enemy - Hunter", "Enemy - Robe");
+    public int amountDifficulty1 = 3, amountDifficulty2 = 2, amountDifficulty3 = 1;
     public List<EnemySetup> enemyList = new List<EnemySetup>();
     public int totalAmount;
 
@@ -79,7 +83,7 @@ public class EnemyDirector : MonoBehaviour
 
     private static List<EnemySetup> Setups(params string[] names) => names.Select(n => new EnemySetup { name = n }).ToList();
 
-    /// <summary>Three setups of difficulty 1, two of difficulty 2 and one of difficulty 3, drawn at random.</summary>
+    /// <summary>The amounts of each difficulty's setups, drawn at random from its pool.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void AmountSetup()
     {
@@ -88,9 +92,9 @@ public class EnemyDirector : MonoBehaviour
         {
             for (var i = 0; i < amount && pool.Count > 0; i++) enemyList.Add(pool[Random.Range(0, pool.Count)]);
         }
-        Pick(enemiesDifficulty1, 3);
-        Pick(enemiesDifficulty2, 2);
-        Pick(enemiesDifficulty3, 1);
+        Pick(enemiesDifficulty1, amountDifficulty1);
+        Pick(enemiesDifficulty2, amountDifficulty2);
+        Pick(enemiesDifficulty3, amountDifficulty3);
         totalAmount = enemyList.Count;
     }
 }
