@@ -13,11 +13,7 @@ namespace Photon.Realtime
 {
     using ExitGames.Client.Photon;
 
-    public class Player
-    {
-        public int ActorNumber;
-        public string NickName;
-    }
+    public class Player { }
 
     public interface IInRoomCallbacks
     {
@@ -30,7 +26,6 @@ namespace Photon.Realtime
 
     public class Room
     {
-        public string Name;
         public Hashtable CustomProperties { get; } = new Hashtable();
 
         /// <summary>Merges the properties, then echoes the changed ones to every registered callback target, as the server does.</summary>
