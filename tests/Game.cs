@@ -95,6 +95,9 @@ namespace BrutalREPO.Tests
             Engine.Step();
         }
 
+        /// <summary>The events of the given ids, as a guest's ChaosNetworking builds them before EventState.SetActive.</summary>
+        public static List<ChaosEvent> Events(params string[] ids) => ids.Select(id => { EventTable.TryGetById(id, out var e); return e; }).ToList();
+
         public static string[] ActiveIds => EventState.Active.Select(e => e.Id).ToArray();
 
         public static string TakeOutput()

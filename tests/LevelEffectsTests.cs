@@ -14,7 +14,6 @@ namespace BrutalREPO.Tests
         public LevelEffectsTests() => Game.Begin();
 
         private static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
-        private static List<ChaosEvent> Events(params string[] ids) => ids.Select(id => { EventTable.TryGetById(id, out var e); return e; }).ToList();
         private static List<EnemySetup> Setups(params string[] names) => names.Select(n => new EnemySetup { name = n }).ToList();
         private static string[] Roster => EnemyDirector.instance.enemyList.Select(s => s.name).ToArray();
 
@@ -226,7 +225,7 @@ namespace BrutalREPO.Tests
         public void Fog_TheDensestActiveEventWins()
         {
             Game.EnterLevel("nothing");
-            EventState.SetActive(Events("trick_or_treat", "i_didnt_see_my_friend"));
+            EventState.SetActive(Game.Events("trick_or_treat", "i_didnt_see_my_friend"));
             Engine.Step();
             Engine.Step();
             Assert.Equal(10f, RenderSettings.fogEndDistance);
@@ -270,7 +269,7 @@ namespace BrutalREPO.Tests
             Assert.All(before.Zip(after), pair => Assert.NotEqual(pair.First, pair.Second));
 
             Game.EnterLevel("oceanblood");
-            EventState.SetActive(Events("oceanblood", "party_time"));
+            EventState.SetActive(Game.Events("oceanblood", "party_time"));
             Engine.Run(2f);
             Assert.All(All<PropLight>(), p => Assert.Equal(red, p.lightComponent.color));
         }

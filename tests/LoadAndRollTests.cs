@@ -143,8 +143,7 @@ namespace BrutalREPO.Tests
         [Fact]
         public void EventState_AggregatesMultiplyAcrossEventsWithTheTierScaling()
         {
-            EventState.SetActive(new[] { "here_live_bussisman", "reinforced_valuables", "carefully", "hunger", "losttransmitter", "overtime", "spare_change" }
-                .Select(id => { EventTable.TryGetById(id, out var e); return e; }).ToList());
+            EventState.SetActive(Game.Events("here_live_bussisman", "reinforced_valuables", "carefully", "hunger", "losttransmitter", "overtime", "spare_change"));
             // Two Bad events (+10 % price, -15 % fragility, +20 % durability each) and one ReallyBad (+80 %, clamped to 0, +35 %).
             Assert.Equal(1.45f * 1.1f * 1.1f * 1.8f, EventState.ValuablePriceMultiplier, 3);
             Assert.Equal(0f, EventState.ValuableFragilityMultiplierAggregate, 3);

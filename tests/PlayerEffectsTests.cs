@@ -1,8 +1,6 @@
 // Jobs 11-14 and 20: movement and controls, survival, roll-time player effects, run currency, time limit.
 using System.Collections.Generic;
 using System.Linq;
-using BrutalREPO.Core;
-using BrutalREPO.UI;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
