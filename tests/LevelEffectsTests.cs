@@ -177,6 +177,7 @@ namespace BrutalREPO.Tests
             // Items already at their max amount are left out; none left: a warning.
             purchased.Clear();
             foreach (var item in items.Where(i => i.name != "Item Melee Sword")) purchased[item.name] = item.maxAmount;
+            purchased["Item Melee Sword"] = 1; // two left before its max: no third
             Game.EnterLevel("supples");
             Engine.Run(4f);
             Assert.Equal(3, purchased["Item Melee Sword"]);

@@ -50,6 +50,11 @@ namespace BrutalREPO.Tests
             Game.Set(Plugin.AbsoluteMaxActiveEvents, 2);
             Game.EnterLevel();
             Assert.Equal(2, EventState.Active.Count);
+            // A base range above the ceiling still stops at AbsoluteMaxActiveEvents.
+            Game.Set(Plugin.MinActiveEvents, 3);
+            Game.Set(Plugin.BaseMaxActiveEvents, 3);
+            Game.EnterLevel();
+            Assert.Equal(2, EventState.Active.Count);
         }
 
         [Fact]

@@ -283,6 +283,8 @@ namespace BrutalREPO.Core
                 Vector3 offset = new Vector3((float)(Rng.NextDouble() - 0.5) * 1.5f, 0.5f,
                                              (float)(Rng.NextDouble() - 0.5) * 1.5f);
                 SpawnItemAt(it, playerAvatar.transform.position + offset);
+                if (OwnedCount(it) >= it.maxAmount) candidates.Remove(it); // дошёл до максимума
+                if (candidates.Count == 0) break;
             }
         }
 

@@ -19,7 +19,7 @@ namespace BrutalREPO.Core
         {
             var low = Math.Min(minCount, baseMaxCount);
             var high = Math.Max(minCount, baseMaxCount);
-            var count = Rng.Next(low, high + 1);
+            var count = Math.Min(Rng.Next(low, high + 1), absoluteMaxCount);
             if (count < absoluteMaxCount && Rng.NextDouble() < extraEventChance)
                 count++;
 
@@ -65,7 +65,7 @@ namespace BrutalREPO.Core
             var chosenTier = EventTier.Neutral;
             foreach (var tier in LevelTiers)
             {
-                if (EventTable.ForTier(tier).Count == 0) continue;
+                if (EventTable.ForTier(tier).Count == 0 || weightOf(tier) <= 0f) continue;
                 accumulated += Math.Max(0f, weightOf(tier));
                 if (pick <= accumulated) { chosenTier = tier; break; }
             }
