@@ -68,6 +68,11 @@ namespace BrutalREPO.Tests
             Assert.Equal(new[] { "fresh_start" }, Game.ActiveIds);
             Assert.Equal(roll, EventState.RollId);
             Assert.Equal(40, PlayerAvatar.instance.playerHealth.health);
+
+            // In another room the same number is that room's host's roll.
+            PhotonNetwork.CurrentRoom = new Room();
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { ["ChaosEventIds"] = "karma", ["ChaosRollSeq"] = seq + 10 });
+            Assert.Equal(new[] { "karma" }, Game.ActiveIds);
         }
 
         [Fact]
@@ -95,8 +100,15 @@ namespace BrutalREPO.Tests
             _room.SetCustomProperties(trick);
             Assert.Equal(60, health.health);
             PublishRoll("nothing", 9000, 1);
-            _room.SetCustomProperties(new Hashtable { ["ChaosTrickSeq"] = (int)trick["ChaosTrickSeq"] + 1, ["ChaosTrickEffect"] = (int)TrickOrTreat.Effect.Hurt, ["ChaosTrickSeed"] = 1 });
+            var hurt = new Hashtable { ["ChaosTrickSeq"] = (int)trick["ChaosTrickSeq"] + 1, ["ChaosTrickEffect"] = (int)TrickOrTreat.Effect.Hurt, ["ChaosTrickSeed"] = 1 };
+            _room.SetCustomProperties(hurt);
             Assert.Equal(60, health.health);
+
+            // In another room the same number is that room's host's trick.
+            PhotonNetwork.CurrentRoom = new Room();
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { ["ChaosEventIds"] = "trick_or_treat", ["ChaosRollSeq"] = 9000 });
+            PhotonNetwork.CurrentRoom.SetCustomProperties(hurt);
+            Assert.True(health.health < 60);
         }
     }
 }

@@ -16,6 +16,8 @@ namespace BrutalREPO.Networking
     {
         private static ChaosNetworking _instance;
         private static int _lastProcessedSeq = -1;
+        // комната, где получен _lastProcessedSeq: хост другой комнаты считает роллы заново
+        private static Room _lastProcessedRoom;
         private const string EventIdsKey = "ChaosEventIds";
         private const string StealVictimKey = "ChaosStealVictim";
         private const string RollSeqKey = "ChaosRollSeq";
@@ -25,6 +27,7 @@ namespace BrutalREPO.Networking
         private const string TrickEffectKey = "ChaosTrickEffect";
         private const string TrickSeedKey = "ChaosTrickSeed";
         private static int _lastTrickSeq = 0;
+        private static Room _lastTrickRoom;
 
         // Регистрируется один раз как получатель колбэков комнаты
         public static void EnsureRegistered()
@@ -76,7 +79,7 @@ namespace BrutalREPO.Networking
             if (!properties.TryGetValue(EventIdsKey, out var raw)) return;
             // уже обработанный номер ролла повторно не применяется
             int seq = properties.TryGetValue(RollSeqKey, out var s) && s is int si ? si : -1;
-            if (seq >= 0 && seq == _lastProcessedSeq) return;
+            if (seq >= 0 && seq == _lastProcessedSeq && _lastProcessedRoom == PhotonNetwork.CurrentRoom) return;
             var list = new List<ChaosEvent>();
             if (raw is string ids && !string.IsNullOrEmpty(ids))
             {
@@ -93,6 +96,7 @@ namespace BrutalREPO.Networking
             }
             int nameSeed = properties.TryGetValue(NameSeedKey, out var rawNameSeed) && rawNameSeed is int ns ? ns : 0;
             _lastProcessedSeq = seq;
+            _lastProcessedRoom = PhotonNetwork.CurrentRoom;
             EventState.SetActive(list, stealSteamId, nameSeed);
             EventApplier.TryApplyLocalPlayerEffects();
         }
@@ -107,9 +111,10 @@ namespace BrutalREPO.Networking
         }
         private static void TryApplyTrick(Hashtable properties)
         {
-            if (!(properties.TryGetValue(TrickSeqKey, out var sObj) && sObj is int seq && seq != _lastTrickSeq))
+            if (!(properties.TryGetValue(TrickSeqKey, out var sObj) && sObj is int seq && (seq != _lastTrickSeq || _lastTrickRoom != PhotonNetwork.CurrentRoom)))
                 return;
             _lastTrickSeq = seq;
+            _lastTrickRoom = PhotonNetwork.CurrentRoom;
             if (!(properties.TryGetValue(TrickEffectKey, out var eObj) && eObj is int effect)) return;
             int eventSeed = properties.TryGetValue(TrickSeedKey, out var svObj) && svObj is int sv ? sv : 0;
             if (!EventState.TrickOrTreatActive) return;
