@@ -66,7 +66,7 @@ namespace BrutalREPO.Core
             foreach (var tier in LevelTiers)
             {
                 if (EventTable.ForTier(tier).Count == 0 || weightOf(tier) <= 0f) continue;
-                accumulated += Math.Max(0f, weightOf(tier));
+                accumulated += weightOf(tier);
                 if (pick <= accumulated) { chosenTier = tier; break; }
             }
 
