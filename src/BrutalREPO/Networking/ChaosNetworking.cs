@@ -16,8 +16,8 @@ namespace BrutalREPO.Networking
     {
         private static ChaosNetworking _instance;
         private static int _lastProcessedSeq = -1;
-        // комната, где получен _lastProcessedSeq: хост другой комнаты считает роллы заново
-        private static Room _lastProcessedRoom;
+        // комната, к которой относятся _lastProcessedSeq и _lastTrickSeq: хост другой комнаты считает заново
+        private static Room _seqRoom;
         private const string EventIdsKey = "ChaosEventIds";
         private const string StealVictimKey = "ChaosStealVictim";
         private const string RollSeqKey = "ChaosRollSeq";
@@ -27,7 +27,6 @@ namespace BrutalREPO.Networking
         private const string TrickEffectKey = "ChaosTrickEffect";
         private const string TrickSeedKey = "ChaosTrickSeed";
         private static int _lastTrickSeq = 0;
-        private static Room _lastTrickRoom;
 
         // Регистрируется один раз как получатель колбэков комнаты
         public static void EnsureRegistered()
@@ -76,10 +75,11 @@ namespace BrutalREPO.Networking
 
         private static void ApplyFromProperties(Hashtable properties)
         {
+            if (_seqRoom != PhotonNetwork.CurrentRoom) { _seqRoom = PhotonNetwork.CurrentRoom; _lastProcessedSeq = -1; _lastTrickSeq = 0; }
             if (!properties.TryGetValue(EventIdsKey, out var raw)) return;
             // уже обработанный номер ролла повторно не применяется
             int seq = properties.TryGetValue(RollSeqKey, out var s) && s is int si ? si : -1;
-            if (seq >= 0 && seq == _lastProcessedSeq && _lastProcessedRoom == PhotonNetwork.CurrentRoom) return;
+            if (seq >= 0 && seq == _lastProcessedSeq) return;
             var list = new List<ChaosEvent>();
             if (raw is string ids && !string.IsNullOrEmpty(ids))
             {
@@ -96,7 +96,6 @@ namespace BrutalREPO.Networking
             }
             int nameSeed = properties.TryGetValue(NameSeedKey, out var rawNameSeed) && rawNameSeed is int ns ? ns : 0;
             _lastProcessedSeq = seq;
-            _lastProcessedRoom = PhotonNetwork.CurrentRoom;
             EventState.SetActive(list, stealSteamId, nameSeed);
             EventApplier.TryApplyLocalPlayerEffects();
         }
@@ -106,15 +105,14 @@ namespace BrutalREPO.Networking
         public void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged)
         {
             if (SemiFunc.IsMasterClient()) return;
-            ApplyFromProperties(propertiesThatChanged);
+            ApplyFromProperties(propertiesThatChanged); // первым: забывает номера прежней комнаты
             TryApplyTrick(propertiesThatChanged);
         }
         private static void TryApplyTrick(Hashtable properties)
         {
-            if (!(properties.TryGetValue(TrickSeqKey, out var sObj) && sObj is int seq && (seq != _lastTrickSeq || _lastTrickRoom != PhotonNetwork.CurrentRoom)))
+            if (!(properties.TryGetValue(TrickSeqKey, out var sObj) && sObj is int seq && seq != _lastTrickSeq))
                 return;
             _lastTrickSeq = seq;
-            _lastTrickRoom = PhotonNetwork.CurrentRoom;
             if (!(properties.TryGetValue(TrickEffectKey, out var eObj) && eObj is int effect)) return;
             int eventSeed = properties.TryGetValue(TrickSeedKey, out var svObj) && svObj is int sv ? sv : 0;
             if (!EventState.TrickOrTreatActive) return;
