@@ -1,7 +1,6 @@
 using System;
 using BrutalREPO.Core;
 using HarmonyLib;
-using UnityEngine;
 
 namespace BrutalREPO.Patches
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BrutalREPO.Core;
 using HarmonyLib;
-using UnityEngine;
 
 namespace BrutalREPO.Patches
 {

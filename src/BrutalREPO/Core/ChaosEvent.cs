@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using BrutalREPO.Networking;
-using BepInEx.Logging;
 using HarmonyLib;
 using Photon.Pun;
 using UnityEngine;

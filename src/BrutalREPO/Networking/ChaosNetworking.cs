@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx.Logging;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;

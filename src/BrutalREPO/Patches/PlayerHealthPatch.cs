@@ -1,5 +1,4 @@
 using HarmonyLib;
-using Photon.Pun;
 using UnityEngine;
 using BrutalREPO.Core;
 
