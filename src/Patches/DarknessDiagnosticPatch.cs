@@ -51,13 +51,13 @@ namespace BrutalREPO.Patches
                 }
 
                 var pos = __instance.transform.position;
-                var allLights = UnityEngine.Object.FindObjectsOfType<Light>()
+                var nearLights = UnityEngine.Object.FindObjectsOfType<Light>()
                     .Where(l => l != null && l.enabled && l.gameObject.activeInHierarchy && l.intensity > 0.01f
                         && Vector3.Distance(l.transform.position, pos) < 40f)
                     .OrderByDescending(l => l.intensity)
                     .ToList();
-                sb.Append(" enabledLightsWithin40m=").Append(allLights.Count);
-                foreach (var l in allLights.Take(6))
+                sb.Append(" enabledLightsWithin40m=").Append(nearLights.Count);
+                foreach (var l in nearLights.Take(6))
                 {
                     sb.Append(" | ").Append(l.gameObject.name)
                       .Append(" type=").Append(l.type)

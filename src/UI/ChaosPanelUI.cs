@@ -134,10 +134,10 @@ namespace BrutalREPO.UI
             if (_panelGO != null && _panelGO.activeSelf != held)
                 _panelGO.SetActive(held);
 
-            if (held) RefreshTextIfNeeded();
+            if (held) RefreshText();
         }
 
-        private void RefreshTextIfNeeded()
+        private void RefreshText()
         {
             var active = EventState.Active;
             var sb = new StringBuilder();
@@ -156,14 +156,14 @@ namespace BrutalREPO.UI
                 }
             }
 
-            float tottRemaining = TimedEffects.RemainingSeconds();
-            if (tottRemaining >= 0f)
+            float remaining = TimedEffects.RemainingSeconds();
+            if (remaining >= 0f)
             {
-                int totSec = Mathf.CeilToInt(tottRemaining);
-                int totMin = totSec / 60;
+                int seconds = Mathf.CeilToInt(remaining);
+                int minutes = seconds / 60;
                 sb.Append("\n<color=#E62626><b>Time left: ")
-                  .Append(totMin.ToString("00")).Append(":")
-                  .Append((totSec % 60).ToString("00"))
+                  .Append(minutes.ToString("00")).Append(":")
+                  .Append((seconds % 60).ToString("00"))
                   .Append("</b></color>\n");
             }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace BrutalREPO.Core
 {
-    // ChaosEvent represents one game event roll (e.g. "Nobody left but us" or "DUDE, it IS DARK!").
+    // ChaosEvent represents one game event roll (e.g. "Darkness" or "Ur time is gone").
     public class ChaosEvent
     {
         public string Id;
@@ -41,7 +41,7 @@ namespace BrutalREPO.Core
         public float PlayerDamageDealtMultiplier = 1f;
         public float CurrencyBonusMin;
         public float CurrencyBonusMax;
-        public int StealUpgradeFromOneRandomPlayer;
+        public int StealUpgradeLevels;
         public int SuppliesItemCount;
         public bool SpawnSemiscooter;
         public Color FogColor = Color.black;
@@ -188,7 +188,7 @@ namespace BrutalREPO.Core
             if (!string.IsNullOrEmpty(victim) && victim == steamId)
             {
                 int stealUpgradeLevels = 0;
-                foreach (var ev in EventState.Active) stealUpgradeLevels += ev.StealUpgradeFromOneRandomPlayer;
+                foreach (var ev in EventState.Active) stealUpgradeLevels += ev.StealUpgradeLevels;
                 if (stealUpgradeLevels != 0)
                 {
                     UpgradeType? rt = PlayerUpgrades.PickRandomOwnedType(steamId, Rng);

@@ -14,7 +14,7 @@ namespace BrutalREPO.Core
         /// <summary>The victim of a steal roll, chosen when the events were rolled. Null for an ordinary level.</summary>
         public static string StealVictimSteamId { get; private set; }
 
-        /// <summary>The seed of the player name scramble roll, drawn when the events were rolled. 0 for an ordinary level.</summary>
+        /// <summary>The seed that picks each event's display name (PickDisplayName), drawn when the events were rolled. 0 in the main menu.</summary>
         public static int NameSeed { get; private set; }
 
         public static void SetActive(List<ChaosEvent> events, string stealVictimSteamId = null, int nameSeed = 0)

@@ -301,7 +301,7 @@ namespace BrutalREPO.Core
 			},
 			new ChaosEvent("who_steal_my_upgrade", "Who steal my upgrade!!", EventTier.ReallyBad)
 			{
-				StealUpgradeFromOneRandomPlayer = -1
+				StealUpgradeLevels = -1
 			},
 			new ChaosEvent("boooom", "Boooom?!", EventTier.ReallyBad)
 			{

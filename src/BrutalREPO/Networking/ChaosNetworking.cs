@@ -86,15 +86,15 @@ namespace BrutalREPO.Networking
                     if (EventTable.TryGetById(id, out var e)) list.Add(e);
                 }
             }
-            string stealSteamId = null;
+            string stealVictimSteamId = null;
             if (properties.TryGetValue(StealVictimKey, out var rawStealVictim))
             {
                 string stealVictimString = rawStealVictim as string;
-                stealSteamId = string.IsNullOrEmpty(stealVictimString) ? null : stealVictimString;
+                stealVictimSteamId = string.IsNullOrEmpty(stealVictimString) ? null : stealVictimString;
             }
             int nameSeed = properties.TryGetValue(NameSeedKey, out var rawNameSeed) && rawNameSeed is int ns ? ns : 0;
             _lastProcessedSeq = seq;
-            EventState.SetActive(list, stealSteamId, nameSeed);
+            EventState.SetActive(list, stealVictimSteamId, nameSeed);
             EventApplier.TryApplyLocalPlayerEffects();
         }
 

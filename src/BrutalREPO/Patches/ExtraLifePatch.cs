@@ -18,12 +18,12 @@ namespace BrutalREPO.Patches
             // Только смерть, наступившая внутри Hurt этого же игрока.
             if (!PlayerHealthEventsPatch.IsInsideHurtFor(__instance.playerHealth)) return true;
 
-            bool has = false;
+            bool extraLife = false;
             foreach (var e in EventState.Active)
             {
-                if (e.GrantExtraLife) { has = true; break; }
+                if (e.GrantExtraLife) { extraLife = true; break; }
             }
-            if (!has) return true;
+            if (!extraLife) return true;
 
             string steamId = Traverse.Create(__instance).Field("steamID").GetValue<string>();
             if (string.IsNullOrEmpty(steamId)) return true;

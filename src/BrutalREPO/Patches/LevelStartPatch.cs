@@ -63,15 +63,15 @@ namespace BrutalREPO.Patches
                     Plugin.WeightFor);
             }
 
-            string stealTargetSteamId = PickStealVictimIfNeeded(chosen);
-            int generationSalt = new Random().Next();
+            string stealVictimSteamId = PickStealVictimIfNeeded(chosen);
+            int nameSeed = new Random().Next();
 
-            EventState.SetActive(chosen, stealTargetSteamId, generationSalt);
+            EventState.SetActive(chosen, stealVictimSteamId, nameSeed);
 
             EventApplier.ApplyHostOnlyEffects();
             EventApplier.TryApplyLocalPlayerEffects();
 
-            ChaosNetworking.PublishToRoom(chosen, stealTargetSteamId, generationSalt);
+            ChaosNetworking.PublishToRoom(chosen, stealVictimSteamId, nameSeed);
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace BrutalREPO.Patches
             bool needsVictim = false;
             foreach (var e in chosen)
             {
-                if (e.StealUpgradeFromOneRandomPlayer != 0) { needsVictim = true; break; }
+                if (e.StealUpgradeLevels != 0) { needsVictim = true; break; }
             }
             if (!needsVictim) return null;
 
