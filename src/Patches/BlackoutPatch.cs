@@ -32,17 +32,13 @@ namespace BrutalREPO.Patches
                 var trav = Traverse.Create(__instance);
                 trav.Method("Setup").GetValue();
 
-                var propLightsField = trav.Field("propLights");
-                var propLightsAfter = propLightsField.GetValue<System.Collections.Generic.List<PropLight>>();
+                var propLightsAfter = trav.Field("propLights").GetValue<System.Collections.Generic.List<PropLight>>();
                 int propLightCount = propLightsAfter?.Count ?? -1;
                 Plugin.Log.LogInfo(
                     $"[BrutalREPO] We die in the dark: запускаю TurnOffLights/TurnOffEmissions, propLights.Count={propLightCount} (после повторного Setup()).");
 
-                var co1 = (System.Collections.IEnumerator)trav.Method("TurnOffLights").GetValue();
-                __instance.StartCoroutine(co1);
-
-                var co2 = (System.Collections.IEnumerator)trav.Method("TurnOffEmissions").GetValue();
-                __instance.StartCoroutine(co2);
+                __instance.StartCoroutine((System.Collections.IEnumerator)trav.Method("TurnOffLights").GetValue());
+                __instance.StartCoroutine((System.Collections.IEnumerator)trav.Method("TurnOffEmissions").GetValue());
             }
             catch (Exception e)
             {

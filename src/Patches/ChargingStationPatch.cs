@@ -21,8 +21,7 @@ namespace BrutalREPO.Patches
             t.Field("chargeTotal").SetValue(100);
             t.Field("chargeFloat").SetValue(1f);
             t.Field("chargeScale").SetValue(1f);
-            int fullSegment = __instance.chargeSegments;
-            t.Field("chargeSegmentCurrent").SetValue(fullSegment);
+            t.Field("chargeSegmentCurrent").SetValue(__instance.chargeSegments);
         }
     }
 }

@@ -83,8 +83,7 @@ namespace BrutalREPO.Patches
             {
                 Func<EnemySetup, bool> isBanned = s =>
                     s != null && banNames.Any(b => s.name.IndexOf(b, StringComparison.OrdinalIgnoreCase) >= 0);
-                int removedByBan = enemyList.RemoveAll(new Predicate<EnemySetup>(isBanned));
-                removed += removedByBan;
+                removed += enemyList.RemoveAll(new Predicate<EnemySetup>(isBanned));
 
                 if (enemyList.Count == 0 && allKnownSetups.Count > 0)
                 {
@@ -121,7 +120,7 @@ namespace BrutalREPO.Patches
 
             if (totalMult != 1f && enemyList.Count > 0)
             {
-                int targetCount = Math.Max(enemyList.Count, (int)System.Math.Round(enemyList.Count * totalMult));
+                int targetCount = Math.Max(enemyList.Count, (int)Math.Round(enemyList.Count * totalMult));
                 int extra = targetCount - enemyList.Count;
                 for (int i = 0; i < extra; i++)
                 {

@@ -54,7 +54,7 @@ namespace BrutalREPO.Patches
             if (targets.Count == 0) return;
 
             var target = targets[Rng.Next(targets.Count)];
-            Vector3 jitter = new Vector3((float)(Rng.NextDouble() - 0.5) * 1f, 0.6f, (float)(Rng.NextDouble() - 0.5) * 1f);
+            Vector3 jitter = new Vector3((float)(Rng.NextDouble() - 0.5), 0.6f, (float)(Rng.NextDouble() - 0.5));
             Vector3 spawnPos = target.transform.position + jitter;
 
             GameObject grenadeObject;

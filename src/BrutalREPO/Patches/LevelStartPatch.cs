@@ -98,13 +98,12 @@ namespace BrutalREPO.Patches
 
             // Shop-only эвент в обычном уровне (или наоборот) пропускаем — вернёмся
             // в обычный ролл, но не задевая ConfigEntry.
-            bool evIsShop = (ev.Tier == EventTier.ShopOnly);
+            bool evIsShop = ev.Tier == EventTier.ShopOnly;
             if (evIsShop != isShop) return null;
 
             // Debug одноразовый: после срабатывания выключаем.
             Plugin.DebugModeEnabled.Value = false;
-            var list = new List<ChaosEvent>(); list.Add(ev);
-            return list;
+            return new List<ChaosEvent> { ev };
         }
 
         private static string PickStealVictimIfNeeded(List<ChaosEvent> chosen)
