@@ -65,7 +65,7 @@ namespace BrutalREPO.Patches
 
             var instTr = Traverse.Create(__instance);
             int max = instTr.Field("maxHealth").GetValue<int>();
-            __instance.Heal(Mathf.Max(1, Mathf.RoundToInt(max * 0.5f)), true); // "with 50% of their max health"
+            __instance.Heal(Mathf.Max(1, Mathf.RoundToInt(max * 0.5f)), true); // половина макс. здоровья
 
             // Short breather — чтобы второй удар не добил сразу.
             try { instTr.Field("invincibleTimer").SetValue(2f); }
