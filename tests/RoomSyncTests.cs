@@ -69,6 +69,15 @@ namespace BrutalREPO.Tests
             Assert.Equal(roll, EventState.RollId);
             Assert.Equal(40, PlayerAvatar.instance.playerHealth.health);
 
+            // The host leaves and this player takes over: its roll does not reuse the number last applied.
+            PublishRoll("haste", seq + 1, 7);
+            PhotonNetwork.IsMasterClient = true;
+            Game.EnterLevel("karma");
+            PhotonNetwork.IsMasterClient = false;
+            EventState.SetActive(null);
+            Game.EnterLevel();
+            Assert.Equal(new[] { "karma" }, Game.ActiveIds);
+
             // In another room the same number is that room's host's roll.
             PhotonNetwork.CurrentRoom = new Room();
             PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { ["ChaosEventIds"] = "karma", ["ChaosRollSeq"] = seq + 10 });
@@ -103,6 +112,17 @@ namespace BrutalREPO.Tests
             var hurt = new Hashtable { ["ChaosTrickSeq"] = (int)trick["ChaosTrickSeq"] + 1, ["ChaosTrickEffect"] = (int)TrickOrTreat.Effect.Hurt, ["ChaosTrickSeed"] = 1 };
             _room.SetCustomProperties(hurt);
             Assert.Equal(60, health.health);
+
+            // This player takes over as host: its trick does not reuse the number last seen.
+            PhotonNetwork.IsMasterClient = true;
+            Game.EnterLevel("trick_or_treat");
+            Engine.Run(31f, 0.5f);
+            foreach (var key in trick.Keys.ToList()) trick[key] = _room.CustomProperties[key];
+            PhotonNetwork.IsMasterClient = false;
+            Game.TakeOutput();
+            _room.SetCustomProperties(trick);
+            Assert.Matches("Trick!|Treat!", Game.TakeOutput());
+            health.health = 60;
 
             // In another room the same number is that room's host's trick.
             PhotonNetwork.CurrentRoom = new Room();

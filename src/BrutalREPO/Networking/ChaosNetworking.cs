@@ -42,7 +42,7 @@ namespace BrutalREPO.Networking
         public static void PublishToRoom(List<ChaosEvent> events, string stealVictimSteamId, int nameSeed)
         {
             if (!SemiFunc.IsMultiplayer() || !PhotonNetwork.InRoom) return; // singleplayer/offline: nothing to publish
-            _localRollSeq++;
+            _localRollSeq = NextSeq(RollSeqKey, _localRollSeq + 1);
             string ids = string.Join(",", events.Select(e => e.Id));
             PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable
             {
@@ -58,11 +58,15 @@ namespace BrutalREPO.Networking
             if (!SemiFunc.IsMultiplayer() || !PhotonNetwork.InRoom) return;
             PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable
             {
-                [TrickSeqKey] = seq,
+                [TrickSeqKey] = NextSeq(TrickSeqKey, seq),
                 [TrickEffectKey] = effect,
                 [TrickSeedKey] = seed,
             });
         }
+
+        // Новый хост продолжает номер, уже опубликованный в комнате прежним хостом: иначе гости примут его за применённый
+        private static int NextSeq(string key, int seq) =>
+            PhotonNetwork.CurrentRoom.CustomProperties.TryGetValue(key, out var p) && p is int published && published >= seq ? published + 1 : seq;
 
         // Читает уже опубликованный ролл из свойств комнаты (например, после входа в комнату)
         public static void TryReadFromRoomNow()
